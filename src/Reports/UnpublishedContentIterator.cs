@@ -1,0 +1,29 @@
+using System.Collections.Generic;
+using System.Linq;
+using EPiServer;
+using EPiServer.Core;
+using EPiServer.DataAbstraction;
+using ImageVault.Common.Lib.Logging;
+
+namespace ImageVault.EPiServer.UI.Reports
+{
+    public class UnpublishedContentIterator : Iv4ContentIteratorBase
+    {
+        private static readonly ILog Log = LogManager.GetLogger(typeof(UnpublishedContentIterator));
+
+        public override System.Collections.Generic.IList<IContent> FilteredList
+        {
+            get
+            {
+                Log.Debug("*********** RESULTS **************");
+                return System.Linq.Enumerable.ToList(System.Linq.Enumerable.SelectMany(SelectedLanguages, new System.Func<LanguageBranch, IEnumerable<IContent>>(lang =>
+                {
+                    SetSearchLanguageBranch(lang.LanguageID);
+                    return System.Linq.Enumerable.Where(base.FilteredList, c => c is PageData && ((PageData)c).IsPendingPublish);
+                })));
+            }
+        }
+
+        public UnpublishedContentIterator(System.Collections.Generic.IEnumerable<int> mediaIds) : base(mediaIds, ContentReference.RootPage) { }
+    }
+}

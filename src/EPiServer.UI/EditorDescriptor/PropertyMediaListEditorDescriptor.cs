@@ -1,7 +1,6 @@
 using EPiServer;
 using EPiServer.Cms.Shell;
 using EPiServer.Cms.Shell.Extensions;
-using EPiServer.Cms.Shell.UI.ObjectEditing.EditorDescriptors;
 using EPiServer.Core;
 using EPiServer.Web;
 

@@ -20,9 +20,7 @@ using EPiServer.PlugIn;
 using EPiServer.Shell.WebForms;
 using EPiServer.Globalization;
 
-using EPiServer.DataAccess;
 using EPiServer.Data;
-using EPiServer.Filters;
 using System.Collections;
 using ImageVault.EPiServer.UI.Common;
 

@@ -1,0 +1,140 @@
+// Replacement for ImageVault's client SDK: the "imagevault.client" configuration section. Instance is the site
+// config's section, else the one saved in ~/imagevault.client.config (read again when that file changes).
+using System;
+using System.Configuration;
+using System.IO;
+using System.Web.Configuration;
+using System.Web.Hosting;
+using System.Xml;
+
+namespace ImageVault.Client.Configuration
+{
+	public class ClientConfigurationSection : ConfigurationSection
+	{
+		private static ClientConfigurationSection _fileInstance;
+		private static DateTime _fileTime;
+
+		public static ClientConfigurationSection Instance
+		{
+			get
+			{
+				if (WebConfigurationManager.GetSection("imagevault.client") is ClientConfigurationSection section)
+				{
+					return section;
+				}
+				var path = MapPath("~/imagevault.client.config");
+				var time = File.Exists(path) ? File.GetLastWriteTimeUtc(path) : DateTime.MinValue;
+				if (_fileInstance == null || time != _fileTime)
+				{
+					var loaded = new ClientConfigurationSection();
+					if (File.Exists(path))
+					{
+						using (var reader = XmlReader.Create(path))
+						{
+							reader.MoveToContent();
+							loaded.DeserializeElement(reader, false);
+						}
+					}
+					_fileInstance = loaded;
+					_fileTime = time;
+				}
+				return _fileInstance;
+			}
+		}
+
+		public static string MapPath(string path)
+		{
+			return HostingEnvironment.IsHosted ? HostingEnvironment.MapPath(path) : Path.Combine(AppDomain.CurrentDomain.BaseDirectory, path.TrimStart('~', '/'));
+		}
+
+		[ConfigurationProperty("authentication")]
+		public AuthenticationElement Authentication => (AuthenticationElement)this["authentication"];
+
+		[ConfigurationProperty("imageVaultCore")]
+		public CoreElement ImageVaultCore => (CoreElement)this["imageVaultCore"];
+
+		[ConfigurationProperty("defaultMediaUrlBase")]
+		public string DefaultMediaUrlBase
+		{
+			get => (string)this["defaultMediaUrlBase"];
+			set => this["defaultMediaUrlBase"] = value;
+		}
+
+		[ConfigurationProperty("enableClientCache", DefaultValue = true)]
+		public bool EnableClientCache
+		{
+			get => (bool)this["enableClientCache"];
+			set => this["enableClientCache"] = value;
+		}
+
+		[ConfigurationProperty("imageVaultUiUrl")]
+		public string ImageVaultUiUrl
+		{
+			get => (string)this["imageVaultUiUrl"];
+			set => this["imageVaultUiUrl"] = value;
+		}
+
+		public override bool IsReadOnly()
+		{
+			return false;
+		}
+
+		public void SaveToXmlFile(string path)
+		{
+			using (var writer = XmlWriter.Create(path, new XmlWriterSettings { Indent = true }))
+			{
+				SerializeToXmlElement(writer, "imagevault.client");
+			}
+		}
+	}
+
+	public class AuthenticationElement : ConfigurationElement
+	{
+		[ConfigurationProperty("sdkIdentity")]
+		public IdentityElement SdkIdentity => (IdentityElement)this["sdkIdentity"];
+
+		public override bool IsReadOnly()
+		{
+			return false;
+		}
+	}
+
+	public class IdentityElement : ConfigurationElement
+	{
+		[ConfigurationProperty("key")]
+		public string Key
+		{
+			get => (string)this["key"];
+			set => this["key"] = value;
+		}
+
+		[ConfigurationProperty("secret")]
+		public string Secret
+		{
+			get => (string)this["secret"];
+			set => this["secret"] = value;
+		}
+
+		public override bool IsReadOnly()
+		{
+			return false;
+		}
+	}
+
+	public class CoreElement : ConfigurationElement
+	{
+		[ConfigurationProperty("address")]
+		public string Address
+		{
+			get => (string)this["address"];
+			set => this["address"] = value;
+		}
+
+		public string CurrentAddress => Address;
+
+		public override bool IsReadOnly()
+		{
+			return false;
+		}
+	}
+}

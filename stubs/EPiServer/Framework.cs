@@ -147,7 +147,8 @@ namespace EPiServer.Framework.Initialization
 			{
 				BuildManager.GetReferencedAssemblies();
 			}
-			Types = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic).SelectMany(GetTypes).Where(t => t != null).ToList();
+			var host = typeof(InitializationEngine).Assembly;
+			Types = AppDomain.CurrentDomain.GetAssemblies().Where(a => !a.IsDynamic && (a == host || a.GetReferencedAssemblies().Any(r => r.Name == host.GetName().Name))).SelectMany(GetTypes).Where(t => t != null).ToList();
 			foreach (var type in Types)
 			{
 				foreach (var configuration in type.GetCustomAttributes<ServiceConfigurationAttribute>(false))

@@ -98,25 +98,20 @@ namespace EPiServer.Cms.Shell.Extensions
 		public static ExtendedMetadata FindTopMostContentMetadata(this ExtendedMetadata metadata, IList<string> treePath)
 		{
 			ExtendedMetadata found = null;
-			var names = new List<string>();
+			var path = new List<string>();
 			for (var current = metadata; current != null; current = current.Parent)
 			{
 				if (current.Model is IContent)
 				{
 					found = current;
-					names.Clear();
+					treePath.Clear();
+					path.ForEach(treePath.Add);
 				}
-				else if (current.PropertyName != null)
+				if (current.PropertyName != null)
 				{
-					names.Insert(0, current.PropertyName);
-				}
-				if (current != metadata && current.Model is IContent)
-				{
-					continue;
+					path.Insert(0, current.PropertyName);
 				}
 			}
-			treePath.Clear();
-			names.ForEach(treePath.Add);
 			return found;
 		}
 
@@ -154,7 +149,7 @@ namespace EPiServer.Shell.ObjectEditing
 			var metadata = new ExtendedMetadata(content, parent, propertyName);
 			foreach (var property in content.Property)
 			{
-				var child = property is IContentData block ? Create((IContentData)property.Value, metadata, property.Name) : new ExtendedMetadata(property.Value, metadata, property.Name);
+				var child = property is IContentData ? Create((IContentData)property.Value, metadata, property.Name) : new ExtendedMetadata(property.Value, metadata, property.Name);
 				foreach (var descriptor in ServiceLocator.Current.GetAllInstances<EditorDescriptor>())
 				{
 					if (descriptor.GetType().GetCustomAttributes<EditorDescriptorRegistrationAttribute>().Any(a => a.TargetType.IsAssignableFrom(property.PropertyValueType)))

@@ -14,9 +14,9 @@
 		<asp:CheckBox ID="SelectionRegion_SearchHistoricalVersions" runat="server" /> <%= UiStringDictionary["SearchHistoricalVersions"] %>
 		<label><%= UiStringDictionary["Pagination"] %>
 			<asp:DropDownList ID="PageSizeSelector" runat="server" AutoPostBack="true" OnSelectedIndexChanged="PageSizeSelector_OnSelectedIndexChanged">
+				<asp:ListItem>5</asp:ListItem>
 				<asp:ListItem>10</asp:ListItem>
 				<asp:ListItem>25</asp:ListItem>
-				<asp:ListItem>50</asp:ListItem>
 			</asp:DropDownList>
 		</label>
 		<asp:Button ID="buttonShowReport" runat="server" OnClick="buttonShowReport_OnClick" />

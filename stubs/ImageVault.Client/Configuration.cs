@@ -1,8 +1,9 @@
 // Replacement for ImageVault's client SDK: the "imagevault.client" configuration section. Instance is the site
-// config's section, else the one saved in ~/imagevault.client.config (read again when that file changes).
+// config's section, else the one saved in ~/imagevault.client.config (read again when either file changes).
 using System;
 using System.Configuration;
 using System.IO;
+using System.Linq;
 using System.Web.Configuration;
 using System.Web.Hosting;
 using System.Xml;
@@ -11,34 +12,35 @@ namespace ImageVault.Client.Configuration
 {
 	public class ClientConfigurationSection : ConfigurationSection
 	{
-		private static ClientConfigurationSection _fileInstance;
-		private static DateTime _fileTime;
+		private static ClientConfigurationSection _instance;
+		private static string _stamp;
 
+		/// <summary>Read again when the site config or the file changes, as the web app restarts on such a change.</summary>
 		public static ClientConfigurationSection Instance
 		{
 			get
 			{
-				if (WebConfigurationManager.GetSection("imagevault.client") is ClientConfigurationSection section)
-				{
-					return section;
-				}
+				var site = HostingEnvironment.IsHosted ? MapPath("~/Web.config") : null;
 				var path = MapPath("~/imagevault.client.config");
-				var time = File.Exists(path) ? File.GetLastWriteTimeUtc(path) : DateTime.MinValue;
-				if (_fileInstance == null || time != _fileTime)
+				var stamp = string.Join("|", new[] { site, path }.Select(f => File.Exists(f ?? "") ? File.GetLastWriteTimeUtc(f).Ticks : 0));
+				if (_instance == null || stamp != _stamp)
 				{
-					var loaded = new ClientConfigurationSection();
-					if (File.Exists(path))
+					_instance = (site != null ? WebConfigurationManager.OpenWebConfiguration("~").GetSection("imagevault.client") : WebConfigurationManager.GetSection("imagevault.client")) as ClientConfigurationSection;
+					if (_instance == null)
 					{
-						using (var reader = XmlReader.Create(path))
+						_instance = new ClientConfigurationSection();
+						if (File.Exists(path))
 						{
-							reader.MoveToContent();
-							loaded.DeserializeElement(reader, false);
+							using (var reader = XmlReader.Create(path))
+							{
+								reader.MoveToContent();
+								_instance.DeserializeElement(reader, false);
+							}
 						}
 					}
-					_fileInstance = loaded;
-					_fileTime = time;
+					_stamp = stamp;
 				}
-				return _fileInstance;
+				return _instance;
 			}
 		}
 

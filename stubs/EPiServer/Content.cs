@@ -162,7 +162,6 @@ namespace EPiServer.Core
 		public DateTime Saved { get; set; }
 		public string SavedBy { get; set; }
 		public VersionStatus Status { get; set; }
-		public string LanguageBranch { get; set; }
 	}
 }
 
@@ -275,7 +274,7 @@ namespace EPiServer
 
 		private static ContentVersion Version(Record record)
 		{
-			return new ContentVersion { ContentLink = new ContentReference(record.ID, record.WorkID), Saved = record.Saved, SavedBy = record.SavedBy, Status = record.Status, LanguageBranch = record.Language };
+			return new ContentVersion { ContentLink = new ContentReference(record.ID, record.WorkID), Saved = record.Saved, SavedBy = record.SavedBy, Status = record.Status };
 		}
 
 		private static ContentData Create(Record record)

@@ -4,9 +4,8 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
-using System.Web.Configuration;
 using System.Web.Hosting;
-using System.Xml;
+using System.Xml.Linq;
 
 namespace ImageVault.Client.Configuration
 {
@@ -25,17 +24,18 @@ namespace ImageVault.Client.Configuration
 				var stamp = string.Join("|", new[] { site, path }.Select(f => File.Exists(f ?? "") ? File.GetLastWriteTimeUtc(f).Ticks : 0));
 				if (_instance == null || stamp != _stamp)
 				{
-					_instance = (site != null ? WebConfigurationManager.OpenWebConfiguration("~").GetSection("imagevault.client") : WebConfigurationManager.GetSection("imagevault.client")) as ClientConfigurationSection;
-					if (_instance == null)
+					var element = site == null ? null : XDocument.Load(site).Root.Element("imagevault.client");
+					if (element == null && File.Exists(path))
 					{
-						_instance = new ClientConfigurationSection();
-						if (File.Exists(path))
+						element = XDocument.Load(path).Root;
+					}
+					_instance = new ClientConfigurationSection();
+					if (element != null)
+					{
+						using (var reader = element.CreateReader())
 						{
-							using (var reader = XmlReader.Create(path))
-							{
-								reader.MoveToContent();
-								_instance.DeserializeElement(reader, false);
-							}
+							reader.MoveToContent();
+							_instance.DeserializeElement(reader, false);
 						}
 					}
 					_stamp = stamp;
@@ -83,10 +83,9 @@ namespace ImageVault.Client.Configuration
 
 		public void SaveToXmlFile(string path)
 		{
-			using (var writer = XmlWriter.Create(path, new XmlWriterSettings { Indent = true }))
-			{
-				SerializeToXmlElement(writer, "imagevault.client");
-			}
+			new XElement("imagevault.client", new XAttribute("defaultMediaUrlBase", DefaultMediaUrlBase ?? ""), new XAttribute("enableClientCache", EnableClientCache), new XAttribute("imageVaultUiUrl", ImageVaultUiUrl ?? ""),
+				new XElement("authentication", new XElement("sdkIdentity", new XAttribute("key", Authentication.SdkIdentity.Key ?? ""), new XAttribute("secret", Authentication.SdkIdentity.Secret ?? ""))),
+				new XElement("imageVaultCore", new XAttribute("address", ImageVaultCore.Address ?? ""))).Save(path);
 		}
 	}
 

@@ -70,21 +70,44 @@ namespace ImageVault.EPiServer.UI.Tests
 			Assert.Equal(new[] { "Shared teaser/Block", "Removed/In wastebasket", "News/Old version", "About/Old version", "Start/Published" }, Rows(sorted));
 		}
 
-		[Fact]
-		public void AdminPageShowsTheClientSettingsAndSavesTheChangedOnes()
+		private string AdminPage(string expected, bool present)
 		{
 			var page = _site.Send("GET", Admin, "admin").Body;
-			Assert.Contains("value=\"example-site\"", page);
-			Assert.Contains("value=\"************\"", page);
+			for (var i = 0; i < 240 && (page.Contains(expected) != present || !page.Contains("SaveButton")); i++)
+			{
+				System.Threading.Thread.Sleep(500); // till the server has restarted on the changed site config
+				page = _site.Send("GET", Admin, "admin").Body;
+			}
+			return page;
+		}
 
+		[Fact]
+		public void AdminPageSavesTheChangedSettingsToTheClientConfigFileOrTheSiteConfig()
+		{
+			var webConfig = Path.Combine(_site.Folder, "Web.config");
+			var file = Path.Combine(_site.Folder, "imagevault.client.config");
+			var original = File.ReadAllText(webConfig);
+			File.WriteAllText(webConfig, Regex.Replace(Regex.Replace(original, "<imagevault.client .*</imagevault.client>", "", RegexOptions.Singleline), "<section name=\"imagevault.client\"[^>]*>", ""));
+			var page = AdminPage("example-site", false);
+			var posted = _site.PostBack(Admin, page, "admin", "ctl00$MainRegion$SdkKey", "file-key", "ctl00$MainRegion$SdkSecret", "s3cret", "ctl00$MainRegion$SaveButton", "Save");
+			Assert.Equal(HttpStatusCode.Found, posted.Status);
+			Assert.Contains("key=\"file-key\" secret=\"s3cret\"", File.ReadAllText(file));
+			Assert.Contains("value=\"file-key\"", _site.Send("GET", Admin, "admin").Body);
+			File.WriteAllText(webConfig, original);
+			File.Delete(file);
+
+			page = AdminPage("value=\"example-site\"", true);
+			Assert.Contains("value=\"************\"", page);
+			Assert.Contains("value=\"http://127.0.0.1:8080/publishedmedia\"", page);
 			var saved = _site.PostBack(Admin, page, "admin", "ctl00$MainRegion$SdkKey", "example-site", "ctl00$MainRegion$SdkSecret", "************",
 				"ctl00$MainRegion$IvCoreAddress", "http://127.0.0.1:8080/imagevault/core2/", "ctl00$MainRegion$DefaultMediaUrlBase", "http://127.0.0.1:8080/publishedmedia",
 				"ctl00$MainRegion$EnableClientCache", "on", "ctl00$MainRegion$ImageVaultUiUrl", "http://127.0.0.1:8080/imagevault/", "ctl00$MainRegion$SaveButton", "Save");
 			Assert.Equal(HttpStatusCode.Found, saved.Status);
 			Assert.Contains("value=\"http://127.0.0.1:8080/imagevault/core2/\"", _site.Send("GET", Admin, "admin").Body);
-			var config = File.ReadAllText(Path.Combine(_site.Folder, "Web.config"));
+			var config = File.ReadAllText(webConfig);
 			Assert.Contains("address=\"http://127.0.0.1:8080/imagevault/core2/\"", config);
 			Assert.Contains("secret=\"example-secret\"", config);
+			Assert.False(File.Exists(file));
 		}
 	}
 }

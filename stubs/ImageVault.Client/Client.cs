@@ -53,13 +53,9 @@ namespace ImageVault.Client
 			return _core.Items.Select(_core.Materialize<T>).AsQueryable();
 		}
 
-		public IQueryable<T> Load<T>(int id) where T : new()
+		public IQueryable<T> Load<T>(int id) where T : Vault, new()
 		{
-			if (typeof(T) == typeof(Vault))
-			{
-				return _core.Vaults.Where(v => v.Id == id).Select(v => (T)(object)new Vault { Id = v.Id, Name = v.Name }).AsQueryable();
-			}
-			return _core.Items.Where(i => i.Id == id).Select(_core.Materialize<T>).AsQueryable();
+			return _core.Vaults.Where(v => v.Id == id).Select(v => new T { Id = v.Id, Name = v.Name }).AsQueryable();
 		}
 	}
 

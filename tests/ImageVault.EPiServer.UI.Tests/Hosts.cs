@@ -72,7 +72,7 @@ namespace ImageVault.EPiServer.UI.Tests
 
 		public string Folder { get; }
 
-		public (HttpStatusCode Status, HttpResponseMessage Response, string Body) Send(string method, string path, string user = null, IDictionary<string, string> form = null, string range = null)
+		public (HttpStatusCode Status, HttpResponseMessage Response, string Body) Send(string method, string path, string user = null, IDictionary<string, string> form = null, string range = null, string language = null)
 		{
 			using (var client = new HttpClient(new HttpClientHandler { AllowAutoRedirect = false }) { Timeout = TimeSpan.FromMinutes(3) })
 			{
@@ -84,6 +84,10 @@ namespace ImageVault.EPiServer.UI.Tests
 				if (range != null)
 				{
 					request.Headers.TryAddWithoutValidation("Range", range);
+				}
+				if (language != null)
+				{
+					request.Headers.AcceptLanguage.ParseAdd(language);
 				}
 				if (form != null)
 				{

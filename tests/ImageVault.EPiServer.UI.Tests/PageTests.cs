@@ -43,6 +43,8 @@ namespace ImageVault.EPiServer.UI.Tests
 			Assert.Contains("Number of hits: 7", page);
 			Assert.Equal(new[] { "Start/Published", "Start (sv)/Published", "News/Unpublished", "Removed/In wastebasket", "Shared teaser/Block" }, Rows(page));
 			Assert.Contains("epi.cms.contentdata:///10_101&amp;viewsetting=viewlanguage:///en", page);
+			var dayFirst = _site.Send("GET", Report + "?mediaItemId=3", "editor", language: "en-GB").Body;
+			Assert.Contains("<td>20/11/2026 14:00:00</td>", dayFirst);
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Threading.Tasks;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -36,6 +37,8 @@ namespace ImageVault.EPiServer.UI.Tests
 			var last = _site.Send("GET", Site.Module + "stores/imagevaultbrowserstore/?query=", range: "items=2-3");
 			Assert.Equal("items 2-3/4", last.Response.Content.Headers.GetValues("Content-Range").Single());
 			Assert.Equal(new[] { 5, 3 }, Ids("?query=", "items=2-3"));
+			Parallel.For(0, 200, new ParallelOptions { MaxDegreeOfParallelism = 16 }, i => Ids("?query="));
+			Assert.Contains("checked=\"checked\"", _site.Send("GET", Site.Module + "Admin/ImageVaultClientConfiguration.aspx", "admin").Body);
 		}
 
 		[Fact]

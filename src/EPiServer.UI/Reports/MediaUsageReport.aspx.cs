@@ -287,20 +287,19 @@ namespace ImageVault.EPiServer.UI.Reports
 			IvDialogUrl = sh.GetImageVaultUiInsertUrl(ContentLanguage.PreferredCulture.Name);
 		}
 
-		private string GetLastChanged(IContent content)
+		private DateTime GetLastChanged(IContent content)
 		{
 			var contentVersion = VersionedRepository.Load(content.ContentLink);
 			if (contentVersion != null)
 			{
-				return contentVersion.Saved.ToString(CultureInfo.InvariantCulture);
+				return contentVersion.Saved;
 			}
 			var trackable = content as IChangeTrackable;
 			if (trackable != null)
 			{
-				return trackable.Saved.ToString(CultureInfo.InvariantCulture);
+				return trackable.Saved;
 			}
-// ReSharper disable once StringLiteralTypo
-			return "1/1/1900 00:00:00 AM";
+			return new DateTime(1900, 1, 1);
 		}
 
 		private string GetChangedBy(IContent content)

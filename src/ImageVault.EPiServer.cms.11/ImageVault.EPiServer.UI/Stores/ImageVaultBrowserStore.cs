@@ -17,6 +17,7 @@ namespace ImageVault.EPiServer.UI.Stores
     public class ImageVaultBrowserStore : RestControllerBase
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(ImageVaultBrowserStore));
+        private static readonly object ClientCacheLock = new object();
 
         [HttpGet]
         [ConvertExceptionToJson]
@@ -37,21 +38,24 @@ namespace ImageVault.EPiServer.UI.Stores
 
             Log.Debug("Get " + query + " skip: " + start + " Take:" + take);
 
-            var enableClientCache = ClientConfigurationSection.Instance.EnableClientCache;
             List<SearchResultViewModel> searchResult;
-            try
+            lock (ClientCacheLock)
             {
-                ClientConfigurationSection.Instance.EnableClientCache = false;
-                searchResult = items
-                    .SearchFor(query)
-                    .OrderByDescending(x => x.DateAdded)
-                    .Skip(start)
-                    .Take(take + 1)
-                    .ToList();
-            }
-            finally
-            {
-                ClientConfigurationSection.Instance.EnableClientCache = enableClientCache;
+                var enableClientCache = ClientConfigurationSection.Instance.EnableClientCache;
+                try
+                {
+                    ClientConfigurationSection.Instance.EnableClientCache = false;
+                    searchResult = items
+                        .SearchFor(query)
+                        .OrderByDescending(x => x.DateAdded)
+                        .Skip(start)
+                        .Take(take + 1)
+                        .ToList();
+                }
+                finally
+                {
+                    ClientConfigurationSection.Instance.EnableClientCache = enableClientCache;
+                }
             }
 
             var actualTake = start + searchResult.Count - 1;

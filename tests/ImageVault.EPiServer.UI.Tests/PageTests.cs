@@ -10,7 +10,7 @@ namespace ImageVault.EPiServer.UI.Tests
 	public class PageTests
 	{
 		private const string Report = Site.Module + "Reports/MediaUsageReport.aspx";
-		private const string Admin = Site.Module + "Admin/ImageVaultClientConfiguration.aspx";
+		internal const string Admin = Site.Module + "Admin/ImageVaultClientConfiguration.aspx";
 		private readonly Site _site;
 
 		public PageTests(Site site)

@@ -38,7 +38,7 @@ namespace ImageVault.EPiServer.UI.Tests
 			Assert.Equal("items 2-3/4", last.Response.Content.Headers.GetValues("Content-Range").Single());
 			Assert.Equal(new[] { 5, 3 }, Ids("?query=", "items=2-3"));
 			Parallel.For(0, 200, new ParallelOptions { MaxDegreeOfParallelism = 16 }, i => Ids("?query="));
-			Assert.Contains("checked=\"checked\"", _site.Send("GET", Site.Module + "Admin/ImageVaultClientConfiguration.aspx", "admin").Body);
+			Assert.Contains("checked=\"checked\"", _site.Send("GET", PageTests.Admin, "admin").Body);
 		}
 
 		[Fact]

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Linq;
 using System.Net;
@@ -72,12 +73,21 @@ namespace ImageVault.EPiServer.UI.Tests
 			Assert.Equal(new[] { "Shared teaser/Block", "Removed/In wastebasket", "News/Old version", "About/Old version", "Start/Published" }, Rows(sorted));
 		}
 
-		private string AdminPage(string expected, bool present)
+		/// <summary>Writes the site config, as an admin does by hand, and waits till the server has restarted on it.</summary>
+		private string AdminPage(string webConfig, string text, string expected, bool present)
 		{
+			Func<int> changes = () => Regex.Matches(File.ReadAllText(_site.Folder + ".log"), "Change: Web.config").Count;
+			var before = changes();
+			File.WriteAllText(webConfig, text);
+			// the page shows the change before the restart, and requests sent while the old application unloads go unanswered
+			for (var i = 0; i < 240 && changes() == before; i++)
+			{
+				System.Threading.Thread.Sleep(500);
+			}
 			var page = _site.Send("GET", Admin, "admin").Body;
 			for (var i = 0; i < 240 && (page.Contains(expected) != present || !page.Contains("SaveButton")); i++)
 			{
-				System.Threading.Thread.Sleep(500); // till the server has restarted on the changed site config
+				System.Threading.Thread.Sleep(500);
 				page = _site.Send("GET", Admin, "admin").Body;
 			}
 			return page;
@@ -89,16 +99,14 @@ namespace ImageVault.EPiServer.UI.Tests
 			var webConfig = Path.Combine(_site.Folder, "Web.config");
 			var file = Path.Combine(_site.Folder, "imagevault.client.config");
 			var original = File.ReadAllText(webConfig);
-			File.WriteAllText(webConfig, Regex.Replace(Regex.Replace(original, "<imagevault.client .*</imagevault.client>", "", RegexOptions.Singleline), "<section name=\"imagevault.client\"[^>]*>", ""));
-			var page = AdminPage("example-site", false);
+			var page = AdminPage(webConfig, Regex.Replace(Regex.Replace(original, "<imagevault.client .*</imagevault.client>", "", RegexOptions.Singleline), "<section name=\"imagevault.client\"[^>]*>", ""), "example-site", false);
 			var posted = _site.PostBack(Admin, page, "admin", "ctl00$MainRegion$SdkKey", "file-key", "ctl00$MainRegion$SdkSecret", "s3cret", "ctl00$MainRegion$SaveButton", "Save");
 			Assert.Equal(HttpStatusCode.Found, posted.Status);
 			Assert.Contains("key=\"file-key\" secret=\"s3cret\"", File.ReadAllText(file));
 			Assert.Contains("value=\"file-key\"", _site.Send("GET", Admin, "admin").Body);
-			File.WriteAllText(webConfig, original);
 			File.Delete(file);
 
-			page = AdminPage("value=\"example-site\"", true);
+			page = AdminPage(webConfig, original, "value=\"example-site\"", true);
 			Assert.Contains("value=\"************\"", page);
 			Assert.Contains("value=\"http://127.0.0.1:8080/publishedmedia\"", page);
 			var saved = _site.PostBack(Admin, page, "admin", "ctl00$MainRegion$SdkKey", "example-site", "ctl00$MainRegion$SdkSecret", "************",

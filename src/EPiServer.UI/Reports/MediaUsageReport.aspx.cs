@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 // ReSharper disable once RedundantUsingDirective.2
-using System.Globalization;
 using System.Linq;
 using System.Web;
 using System.Web.UI;

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using EPiServer;
 using EPiServer.Core;
 using ImageVault.Common.Lib.Logging;
@@ -8,19 +10,19 @@ namespace ImageVault.EPiServer.UI.Reports
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(BlockContentIterator));
 
-        public override System.Collections.Generic.IList<IContent> FilteredList
+        public override IList<IContent> FilteredList
         {
             get
             {
                 Log.Debug("*********** RESULTS **************");
-                return System.Linq.Enumerable.ToList(System.Linq.Enumerable.SelectMany(SelectedLanguages, new System.Func<global::EPiServer.DataAbstraction.LanguageBranch, System.Collections.Generic.IEnumerable<IContent>>(lang =>
+                return SelectedLanguages.SelectMany(lang =>
                 {
                     SetSearchLanguageBranch(lang.LanguageID);
                     return base.FilteredList;
-                })));
+                }).ToList();
             }
         }
 
-        public BlockContentIterator(System.Collections.Generic.IEnumerable<int> mediaIds) : base(mediaIds, ContentReference.GlobalBlockFolder) { }
+        public BlockContentIterator(IEnumerable<int> mediaIds) : base(mediaIds, ContentReference.GlobalBlockFolder) { }
     }
 }

@@ -67,14 +67,14 @@ namespace ImageVault.EPiServer.UI.Reports
             }
         }
 
-        public System.Collections.Generic.IEnumerator<IContent> GetEnumerator()
+        public IEnumerator<IContent> GetEnumerator()
         {
             return Result.GetEnumerator();
         }
 
         System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator()
         {
-            return (System.Collections.IEnumerator)GetEnumerator();
+            return GetEnumerator();
         }
 
         public void SetSearchLanguageBranch(string languageId)

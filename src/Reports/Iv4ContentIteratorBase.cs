@@ -47,14 +47,14 @@ namespace ImageVault.EPiServer.UI.Reports
         public Iv4ContentIteratorBase(IEnumerable<int> mediaIds, ContentReference root) : base(root, true)
         {
             MediaIds = mediaIds.ToList();
-            ImageVault.Client.Client client = ClientFactory.GetSdkClient();
+            var client = ClientFactory.GetSdkClient();
             _mediaService = client.CreateChannel<IMediaService>();
         }
 
         public Iv4ContentIteratorBase(IEnumerable<int> mediaIds, IEnumerable<ContentReference> crefs) : base(crefs)
         {
             MediaIds = mediaIds.ToList();
-            ImageVault.Client.Client client = ClientFactory.GetSdkClient();
+            var client = ClientFactory.GetSdkClient();
             _mediaService = client.CreateChannel<IMediaService>();
         }
 
@@ -71,8 +71,7 @@ namespace ImageVault.EPiServer.UI.Reports
                 return false;
             }
 
-            var mediaRef = pdAsMedia;
-            return MediaIds.Contains(mediaRef.MediaReference.Id);
+            return MediaIds.Contains(pdAsMedia.MediaReference.Id);
         }
 
         private bool IsValidPropertyMediaList(PropertyData propertyData)
@@ -149,8 +148,7 @@ namespace ImageVault.EPiServer.UI.Reports
             {
                 if (itemFound) return false;
                 
-                var mediaService = _mediaService;
-                var media = mediaService.Find(new MediaItemQuery
+                var media = _mediaService.Find(new MediaItemQuery
                 {
                     Filter = new MediaItemFilter
                     {

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using EPiServer;
 using EPiServer.Core;
-using EPiServer.DataAbstraction;
 using ImageVault.Common.Lib.Logging;
 
 namespace ImageVault.EPiServer.UI.Reports
@@ -11,19 +10,19 @@ namespace ImageVault.EPiServer.UI.Reports
     {
         private static readonly ILog Log = LogManager.GetLogger(typeof(RemovedContentIterator));
 
-        public override System.Collections.Generic.IList<IContent> FilteredList
+        public override IList<IContent> FilteredList
         {
             get
             {
                 Log.Debug("*********** RESULTS **************");
-                return System.Linq.Enumerable.ToList(System.Linq.Enumerable.SelectMany(SelectedLanguages, new System.Func<LanguageBranch, IEnumerable<IContent>>(lang =>
+                return SelectedLanguages.SelectMany(lang =>
                 {
                     SetSearchLanguageBranch(lang.LanguageID);
                     return base.FilteredList;
-                })));
+                }).ToList();
             }
         }
 
-        public RemovedContentIterator(System.Collections.Generic.IEnumerable<int> mediaIds) : base(mediaIds, ContentReference.WasteBasket) { }
+        public RemovedContentIterator(IEnumerable<int> mediaIds) : base(mediaIds, ContentReference.WasteBasket) { }
     }
 }

@@ -2,6 +2,7 @@ using System.Linq;
 using System.Collections.Generic;
 using EPiServer;
 using EPiServer.Core;
+using EPiServer.ServiceLocation;
 using ImageVault.Common.Lib.Logging;
 
 namespace ImageVault.EPiServer.UI.Reports
@@ -12,11 +13,11 @@ namespace ImageVault.EPiServer.UI.Reports
 
         public IContentVersionRepository VersionedContentRepo { get; set; }
 
-        public override System.Collections.Generic.IList<IContent> FilteredList
+        public override IList<IContent> FilteredList
         {
             get
             {
-                var filteredList = new System.Collections.Generic.List<IContent>();
+                var filteredList = new List<IContent>();
                 Log.Debug("*********** RESULTS **************");
                 foreach (var lang in SelectedLanguages)
                 {
@@ -46,9 +47,9 @@ namespace ImageVault.EPiServer.UI.Reports
             }
         }
 
-        public VersionedContentIterator(System.Collections.Generic.IEnumerable<int> mediaIds) : base(mediaIds, ContentReference.RootPage)
+        public VersionedContentIterator(IEnumerable<int> mediaIds) : base(mediaIds, ContentReference.RootPage)
         {
-            VersionedContentRepo = global::EPiServer.ServiceLocation.ServiceLocator.Current.GetInstance<IContentVersionRepository>();
+            VersionedContentRepo = ServiceLocator.Current.GetInstance<IContentVersionRepository>();
         }
     }
 }

@@ -10,6 +10,7 @@ using System.Linq;
 using System.Web.Mvc;
 using ImageVault.Client.Configuration;
 using ImageVault.Common.Data.Web;
+using Newtonsoft.Json;
 
 namespace ImageVault.EPiServer.UI.Stores
 {
@@ -87,11 +88,11 @@ namespace ImageVault.EPiServer.UI.Stores
 
     public class SearchResultViewModel : MediaItem
     {
-        [ResizeEffect(1, Width = 70, Height = 70, ResizeMode = (ResizeMode)1)]
-        [Newtonsoft.Json.JsonPropertyAttribute("Thumbnail")]
+        [ResizeEffect(1, Width = 70, Height = 70, ResizeMode = ResizeMode.ScaleToFill)]
+        [JsonProperty("Thumbnail")]
         public Thumbnail Thumbnail { get; set; }
 
-        [Newtonsoft.Json.JsonPropertyAttribute("OriginalItem")]
+        [JsonProperty("OriginalItem")]
         public Media OriginalItem { get; set; }
     }
 }

@@ -43,10 +43,7 @@ namespace ImageVault.EPiServer.UI.Stores
                .Include(x => x.CurrentUserRole)
                .Single();
             
-            var image = mediaItem.MediaConversions.Cast<Image>().First((Image f) =>
-            {
-                return f != null && f.FormatWidth == 0 && f.FormatHeight == 0;
-            });
+            var image = mediaItem.MediaConversions.Cast<Image>().First(f => f != null && f.FormatWidth == 0 && f.FormatHeight == 0);
 
             var origContentType = "";
             var origUrl = "";

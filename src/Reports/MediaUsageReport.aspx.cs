@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-// ReSharper disable once RedundantUsingDirective.2
+// ReSharper disable once RedundantUsingDirective
 using System.Linq;
 using System.Web;
 using System.Web.UI;
@@ -157,7 +157,7 @@ namespace ImageVault.EPiServer.UI.Reports
 		}
 
 
-		private int parseMediaIds(string inp)
+		private int ParseMediaId(string inp)
 		{
 			int result;
 			if (Int32.TryParse(inp, out result))
@@ -240,19 +240,19 @@ namespace ImageVault.EPiServer.UI.Reports
 		{
 			SetSelectedLanguages();
 
-			var imageVaultcontentIds = (this.selectMediaID.Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)).Select(parseMediaIds).ToList();
+			var mediaIds = (this.selectMediaID.Value.Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)).Select(ParseMediaId).ToList();
 
-			PublishedContent = new PublishedContentIterator(imageVaultcontentIds).FilteredList;
-			UnpublishedContent = new UnpublishedContentIterator(imageVaultcontentIds).FilteredList;
-			BlockContent = new BlockContentIterator(imageVaultcontentIds).FilteredList;
+			PublishedContent = new PublishedContentIterator(mediaIds).FilteredList;
+			UnpublishedContent = new UnpublishedContentIterator(mediaIds).FilteredList;
+			BlockContent = new BlockContentIterator(mediaIds).FilteredList;
 
 			if (SelectionRegion_SearchWasteBasket.Checked)
 			{
-				RemovedContent = new RemovedContentIterator(imageVaultcontentIds).FilteredList;
+				RemovedContent = new RemovedContentIterator(mediaIds).FilteredList;
 			}
 			if (SelectionRegion_SearchHistoricalVersions.Checked)
 			{
-				VersionedContent = new VersionedContentIterator(imageVaultcontentIds).FilteredList;
+				VersionedContent = new VersionedContentIterator(mediaIds).FilteredList;
 			}
 		}
 

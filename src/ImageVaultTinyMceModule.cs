@@ -22,22 +22,22 @@ namespace ImageVault.EPiServer.UI
 
         public void Initialize(InitializationEngine context)
         {
-            var virtualPath = "[appDataPath]\\Modules";
+            var physicalPath = "[appDataPath]\\Modules";
             var addonsDescriptor = EPiServerFrameworkSection.Instance.VirtualPathProviders.Cast<ProviderSettings>().FirstOrDefault(vpp => string.Equals(vpp.Name, "ProtectedAddons", StringComparison.CurrentCultureIgnoreCase));
             var modulesDescriptor = EPiServerFrameworkSection.Instance.VirtualPathProviders.Cast<ProviderSettings>().FirstOrDefault(vpp => string.Equals(vpp.Name, "ProtectedModules", StringComparison.CurrentCultureIgnoreCase));
 
             if (modulesDescriptor != null)
             {
-                virtualPath = modulesDescriptor.Parameters["physicalPath"];
+                physicalPath = modulesDescriptor.Parameters["physicalPath"];
             }
             else if (addonsDescriptor != null)
             {
-                virtualPath = addonsDescriptor.Parameters["physicalPath"];
+                physicalPath = addonsDescriptor.Parameters["physicalPath"];
             }
             var virtualPathProvider = new VirtualPathNonUnifiedProvider("ImageVault.EPiServer.UI.TinyMcePlugin", new NameValueCollection
             {
                 {"virtualPath", "~/util/editor/tinymce/plugins/imagevault/"},
-                {"physicalPath", virtualPath + "\\ImageVault.EPiServer.UI\\tinymceplugin"}
+                {"physicalPath", physicalPath + "\\ImageVault.EPiServer.UI\\tinymceplugin"}
             });
 
             _imagevaultTinyMcePluginPath = "/util/editor/tinymce/plugins/imagevault/";

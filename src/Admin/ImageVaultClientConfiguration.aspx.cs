@@ -38,10 +38,10 @@ namespace ImageVault.EPiServer.UI.Admin
         {
             base.OnLoad(e);
 
-            var SystemMessageContainer = ReflectionUtil.GetProperty(GetType(), "SystemMessageContainer", this);
-            if (SystemMessageContainer != null)
+            var systemMessageContainer = ReflectionUtil.GetProperty(GetType(), "SystemMessageContainer", this);
+            if (systemMessageContainer != null)
             {
-                ReflectionUtil.SetProperty(SystemMessageContainer.GetType(), "Heading", SystemMessageContainer,
+                ReflectionUtil.SetProperty(systemMessageContainer.GetType(), "Heading", systemMessageContainer,
                     Translate("/imagevault/adminClientConfiguration/heading"));
             }
 
